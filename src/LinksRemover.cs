@@ -38,7 +38,7 @@ namespace ProjLinkRemover
 
 			var listOfFiles = from itemGroup in root.Elements(ns + "ItemGroup")
 							  from x in itemGroup.Elements()
-							  where x.Attributes(ns + "Include") != null
+							  where x.Attribute("Include") != null
 							  select x;
 
 			foreach (var file in listOfFiles)

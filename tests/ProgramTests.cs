@@ -81,6 +81,26 @@ namespace ProjLinkRemover.Tests
 		}
 
 		[Fact]
+		public void ItemsWithoutIncludeAreSavedUnchanged()
+		{
+			Write("Shared/A.cs", "linked");
+			string project = Write("App/Sdk.csproj",
+				"<Project Sdk=\"Microsoft.NET.Sdk\"><ItemGroup>" +
+				"<Compile Include=\"../Shared/A.cs\"><Link>Common/A.cs</Link></Compile>" +
+				"<Compile Remove=\"Old.cs\" />" +
+				"<None Update=\"B.cs\" CopyToOutputDirectory=\"PreserveNewest\" />" +
+				"</ItemGroup></Project>");
+			string output = Path.Combine(_dir, "out");
+
+			Assert.Equal("Done.", Run(project, output).Trim());
+
+			Assert.True(File.Exists(Path.Combine(output, "Common/A.cs")));
+			string saved = File.ReadAllText(Path.Combine(output, "Sdk.csproj"));
+			Assert.Contains("<Compile Remove=\"Old.cs\" />", saved);
+			Assert.Contains("<None Update=\"B.cs\" CopyToOutputDirectory=\"PreserveNewest\" />", saved);
+		}
+
+		[Fact]
 		public void FailureIsReportedNotThrown()
 		{
 			Write("App/A.cs", "one");
