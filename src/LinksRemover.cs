@@ -91,11 +91,12 @@ namespace ProjLinkRemover
 			}
 
 			string outFilePath = Path.Combine(_outputDir, newFileRelPath);
+			string outFileRelPath = Path.GetRelativePath(_outputDir, outFilePath);
 
 
-			// Items whose Include path names no existing file stay in the project but are not
-			// copied.
-			if (File.Exists(origFilePath))
+			// Items whose Include path names no existing file, or whose copy would land outside the
+			// output folder, stay in the project but are not copied.
+			if (File.Exists(origFilePath) && !outFileRelPath.StartsWith(".." + Path.DirectorySeparatorChar) && !Path.IsPathRooted(outFileRelPath))
 			{
 				string outFileDir = Path.GetDirectoryName(outFilePath);
 
